@@ -91,9 +91,9 @@ namespace TableauPreviewHandler
 
             using (var f = new Font("Segoe UI", 12f, FontStyle.Bold))
             using (var b = new SolidBrush(Color.White))
-            g.DrawString(_info.WorkbookName, f, b, new RectangleF(pad, 0, w, 52),
-                new StringFormat { Trimming = StringTrimming.EllipsisCharacter,
-                                   LineAlignment = StringAlignment.Center });
+            using (var sf = new StringFormat { Trimming = StringTrimming.EllipsisCharacter,
+                                               LineAlignment = StringAlignment.Center })
+            g.DrawString(_info.WorkbookName, f, b, new RectangleF(pad, 0, w, 52), sf);
             // The header band is 52 px tall; content starts 12 px below it.
             y = 64;
         }
@@ -135,9 +135,9 @@ namespace TableauPreviewHandler
                     g.DrawRectangle(pen, phRect);
                 using (var f = new Font("Segoe UI", 8.5f))
                 using (var b = new SolidBrush(TextMuted))
-                    g.DrawString("No thumbnail embedded", f, b, phRect,
-                        new StringFormat { Alignment = StringAlignment.Center,
-                                           LineAlignment = StringAlignment.Center });
+                using (var sf = new StringFormat { Alignment = StringAlignment.Center,
+                                                   LineAlignment = StringAlignment.Center })
+                    g.DrawString("No thumbnail embedded", f, b, phRect, sf);
                 y += phH + 14;
             }
         }
@@ -195,13 +195,13 @@ namespace TableauPreviewHandler
 
             using (var itemF = new Font("Segoe UI", 9f))
             using (var itemB = new SolidBrush(TextDark))
+            using (var itemFmt = new StringFormat { Trimming = StringTrimming.EllipsisCharacter })
             {
                 foreach (var item in items)
                 {
                     // Items stop once fewer than 20 px remain; the rest are silently left out.
                     if (y > ClientSize.Height - 20) break;
-                    g.DrawString("•  " + item, itemF, itemB, new RectangleF(x + 4, y, w - 4, 18),
-                        new StringFormat { Trimming = StringTrimming.EllipsisCharacter });
+                    g.DrawString("•  " + item, itemF, itemB, new RectangleF(x + 4, y, w - 4, 18), itemFmt);
                     y += 18;
                 }
             }
