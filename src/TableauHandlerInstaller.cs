@@ -110,7 +110,7 @@ namespace TableauPreviewHandler
 
             // Explicitly map the ProgID back to the CLSID
             using (var clsidMap = Registry.ClassesRoot.CreateSubKey(
-                $@"TableauPreviewHandler.TableauPreviewHandler\CLSID"))
+                @"TableauPreviewHandler.TableauPreviewHandler\CLSID"))
             {
                 // Must equal HandlerGuid so that the ProgID and CLSID resolve to each other.
                 clsidMap?.SetValue("", HandlerGuid);
@@ -151,7 +151,7 @@ namespace TableauPreviewHandler
             Try(() =>
             {
                 Registry.ClassesRoot.DeleteSubKeyTree(
-                    $@"TableauPreviewHandler.TableauPreviewHandler",
+                    "TableauPreviewHandler.TableauPreviewHandler",
                     throwOnMissingSubKey: false);
             });
 
